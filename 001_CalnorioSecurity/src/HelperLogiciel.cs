@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Reflection;
 using Calnorio.Activation.UI.ShellLink;
-using Calnorio.Activation.UI.Ref;
 using Calnorio.Setup.Common;
 using Calnorio.Setup.Common.calnorio;
 using Calnorio.Common;
@@ -333,6 +332,12 @@ namespace Calnorio.Security
         {
             try
             {
+                // les logiciels du type utilisateur du wizard que la licence ne contient plus
+                foreach (WLink w in GetListeCorrolation(FormatTypeUser(info.Wizard.Substring(4, 2))))
+                {
+                    if (!FindIntoSoft(w.ExeId, softs))
+                        Removing(w, info);
+                }
             }
             catch (Exception)
             {
@@ -556,17 +561,16 @@ namespace Calnorio.Security
 
                     if (__letter == "SY")/*le SYSTELA toujours en premier*/
                     {
-                        // SY is always inserted at the head of the list, and TR is also inserted
-                        // at index 0. So the order in the output depends on the input order:
-                        // "TRASYA" gives [SYA, TRA], while "SYATRA" gives [TRA, SYA].
+                        // SY is always inserted at the head of the list, and TR right behind it,
+                        // so "SYATRA" and "TRASYA" both give [SYA, TRA].
                         values.Insert(0, __letter + __letterLicInstall);
                         __systelaIndex = 0;
                         __matching = true;
                     }
                     if (__letter == "TR") /*la trésorerie juste derrière SYSTELA*/
                     {
-                        values.Insert(0, __letter + __letterLicInstall);
-                        __tresoIndex = 0;
+                        values.Insert(__systelaIndex + 1, __letter + __letterLicInstall);
+                        __tresoIndex = __systelaIndex + 1;
                         __matching = true;
                     }
                     if (__letter == "LE" && Module)
@@ -595,8 +599,8 @@ namespace Calnorio.Security
                     /* On teste si on ajoute pas des logiciels en double*/
                     if (!Module)
                     {
-                        // Without Module, WO, LE, MT and TR are all swallowed, so they never
-                        // appear in the result. With Module, only WO and MT are dropped.
+                        // Without Module, WO, LE and MT are swallowed, and TR, already placed
+                        // above, is not added twice. With Module, only WO and MT are dropped.
                         if (__letter == "WO" || __letter == "LE" || __letter == "MT" || __letter == "TR") { __matching = true; }
                     }
 
@@ -1082,6 +1086,18 @@ namespace Calnorio.Security
         /// <param name="info"></param>
         public static void CreateShortCutsCalnorioTools(HelperStamp info)
         {
+            try
+            {
+                string Bureau = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop).Trim();
+                ShellShortcut lien = new ShellShortcut(Bureau + "\\Activation Calnorio.lnk");
+                lien.WorkingDirectory = info.InstallDir;
+                lien.Path = info.InstallDir + "\\Calnorio.Activation.UI.exe";
+                lien.Save();
+            }
+            catch (Exception)
+            {
+
+            }
         }
 
         /// <summary>

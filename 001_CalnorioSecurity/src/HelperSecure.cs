@@ -127,9 +127,10 @@ namespace Calnorio.Security
         Process ps = new Process();
 
         ps.StartInfo.FileName = "cmd.exe";
+        ps.StartInfo.WorkingDirectory = dir;
         string certificat = "localMachine My";
                
-        // Needs certmgr on the path and wsekey.p7b in the working directory. Output goes to
+        // Needs certmgr on the path and wsekey.p7b in dir, the working directory. Output goes to
         // certificat.log there.
         string arg = "certmgr -add -all -c wsekey.p7b -s -r " + certificat;
         

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Configuration.Install;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using HelperLogiciel;
+using static Calnorio.Security.HelperLogiciel;
 namespace Calnorio.Security
 {
     [Serializable]
@@ -597,11 +597,21 @@ namespace Calnorio.Security
 
                 string tt = string.Empty;
 
-
-
-
-
-
+                // le produit sauvegardé dont le répertoire d'installation contient le stamp
+                RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Calnorio2011");
+                foreach (string product in (root == null) ? new string[0] : root.GetSubKeyNames())
+                {
+                    RegistryKey regkey = root.OpenSubKey(product);
+                    tt = regkey.GetValue("InstallDir", string.Empty).ToString();
+                    if (string.Equals(Path.GetDirectoryName(tt.TrimEnd('\\', '/') + @"\stamp.xml"), Path.GetDirectoryName(CurrentDir), StringComparison.OrdinalIgnoreCase))
+                    {
+                        icontext.Parameters["ProductName"] = product;
+                        icontext.Parameters["TargetDir"] = tt;
+                        icontext.Parameters["TargetDataDir"] = regkey.GetValue("DataDir", string.Empty).ToString();
+                        icontext.Parameters["ProductCode"] = regkey.GetValue("ProductCode", string.Empty).ToString();
+                        icontext.Parameters["Manu"] = regkey.GetValue("Manufacturer", string.Empty).ToString();
+                    }
+                }
 
                 return icontext;
             }
@@ -875,6 +885,8 @@ namespace Calnorio.Security
                     DataDir = Context.Parameters["TargetDataDir"].ToString();
                     InstallDir = Context.Parameters["TargetDir"].ToString();
                     ProductCode = Context.Parameters["ProductCode"].ToString();
+
+                    TryBackupContextInfo(Context);
                 }
 
                 // si nous sommes lancé par l'interface, pas besoin d'écraser le
@@ -892,7 +904,7 @@ namespace Calnorio.Security
                         InstallDir = Directory.GetCurrentDirectory();
 
                     if (SaveToPath == string.Empty)
-                        sFileName = InstallDir + @"\install.xml";
+                        sFileName = InstallDir + @"\stamp.xml";
                     else
                         sFileName = SaveToPath;
                 }
@@ -1049,7 +1061,7 @@ namespace Calnorio.Security
             {
                 List<string> li = new List<string>();
 
-                if (this.Guid.ToString() != string.Empty)
+                if (this.Guid != Guid.Empty)
                     li.Add(this.Guid.ToString());
                 else
                     li.Add(Wizard);

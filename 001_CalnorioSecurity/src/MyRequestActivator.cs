@@ -84,9 +84,9 @@ namespace Calnorio.Security
           _reqDongle = value.Replace("WO", string.Empty).Contains("W");
           _reqLocation = value.Replace("WO", string.Empty).Contains("Z");
 
-          // Drops the last two characters. It uses the untrimmed length, so trailing spaces change
-          // how much survives the trim. A null value throws on the first Replace.
-          string s = value.Trim().Remove(value.Length - 2);
+          // Drops the last two characters of the trimmed value. A null value throws on the first
+          // Replace.
+          string s = value.Trim().Remove(value.Trim().Length - 2);
 
           // The licence is the text after the first 10 characters. The wizard string must be at
           // least 12 characters long, otherwise Remove or Substring throws and no field after the
@@ -201,13 +201,10 @@ namespace Calnorio.Security
         set { _srvmid = value; }
       }
 
-      /// <summary>
-      /// This reads and writes _reqclient, the request client, not _srvclient.
-      /// </summary>
       public string ServerClient
       {
-        get { return _reqclient; }
-        set { _reqclient = value; }
+        get { return _srvclient; }
+        set { _srvclient = value; }
       }
 
       public string ServerResult

@@ -21,7 +21,7 @@ namespace security
         {
             try
             {
-                string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
+                string directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                 var searchString = "file:\\";
                 if (directory.StartsWith(searchString)) directory = directory.Replace(searchString, string.Empty).Trim();
                 return directory;

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using Calnorio.Activation.UI.ShellLink;
+using Calnorio.Security;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>Jobs 9, 10 and 11: the links made, retargeted and removed.</summary>
+    public class ShortcutTests : TempFolder
+    {
+        static readonly string Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        static readonly string[] Links = { "Systela.lnk", "PAIExpert.lnk", "Cristal.lnk", "Activation Calnorio.lnk" };
+
+        public ShortcutTests()
+        {
+            Directory.CreateDirectory(Desktop);
+        }
+
+        public override void Dispose()
+        {
+            // CreateShortCuts puts its Start-menu links at the root, the per-user Programs folder being empty here
+            foreach (string link in Links)
+            {
+                File.Delete(Path.Combine(Desktop, link));
+                File.Delete(Path.Combine("/", link));
+            }
+            base.Dispose();
+        }
+
+        HelperStamp NewStamp(string installDir, string wizard)
+        {
+            HelperStamp stamp = new HelperStamp();
+            stamp.InstallDir = installDir;
+            stamp.Wizard = wizard;
+            stamp.Logiciels = new HelperLogiciel().DecrypteWizard(wizard, true, string.Empty);
+            return stamp;
+        }
+
+        static string Link(string folder, string name, string target = null)
+        {
+            ShellShortcut link = new ShellShortcut(Path.Combine(folder, name));
+            if (target == null) return File.Exists(Path.Combine(folder, name)) ? link.Path + "|" + link.WorkingDirectory : null;
+            link.Path = target;
+            link.Save();
+            return target;
+        }
+
+        [Fact]
+        public void FreshInstallMakesALinkPerProductAndTheActivationLink()
+        {
+            HelperStamp stamp = NewStamp(Dir, "FED40101SYAPIA");
+            HelperLogiciel.FinalizeSecure(stamp, string.Empty);
+            Assert.Equal(Dir + "\\SYSTELA.EXE|" + Dir, Link(Desktop, "Systela.lnk"));
+            Assert.Equal(Dir + "\\PAIEXPERT.EXE|" + Dir, Link(Desktop, "PAIExpert.lnk"));
+            Assert.Equal(Dir + "\\Calnorio.Activation.UI.exe|" + Dir, Link(Desktop, "Activation Calnorio.lnk"));
+
+            HelperLogiciel.RemoveShortCutActivation();
+            Assert.Null(Link(Desktop, "Activation Calnorio.lnk"));
+            Assert.NotNull(Link(Desktop, "Systela.lnk"));
+
+            HelperLogiciel.RemovingShortCut(Dir, "Calnorio", "Systela");
+            Assert.False(Directory.Exists(Desktop) && Directory.GetFiles(Desktop, "*.lnk").Length > 0);
+        }
+
+        [Fact]
+        public void UpdateRetargetsTheOldLinksAndMakesOnlyTheActivationLink()
+        {
+            string old = Path.Combine(Dir, "OLD");
+            string sources = Path.Combine(old, "SOURCES");
+            Directory.CreateDirectory(sources);
+            File.WriteAllLines(Path.Combine(sources, "SETUP.DTA"), new[] { "0000", "FED40101SYA" });
+            File.WriteAllText(Path.Combine(sources, "SYSTELA.EXE"), "exe");
+            Link(Desktop, "Systela.lnk", Path.Combine(sources, "SYSTELA.EXE"));
+            Link(Desktop, "Cristal.lnk", Path.Combine(sources, "CRISTAL.EXE"));
+            HelperStamp stamp = NewStamp(Path.Combine(Dir, "NEW"), "FED40101SYA");
+
+            using (Previous.Repert(old, null))
+            {
+                Assert.Equal(old, HelperLogiciel.ProcessUpdateSecurity(stamp));
+                HelperLogiciel.FinalizeSecure(stamp, old);
+            }
+            Assert.Equal(stamp.InstallDir + "\\SYSTELA.EXE|" + stamp.InstallDir, Link(Desktop, "Systela.lnk"));
+            Assert.Null(Link(Desktop, "Cristal.lnk"));
+            Assert.NotNull(Link(Desktop, "Activation Calnorio.lnk"));
+            Assert.Null(Link("/", "Systela.lnk"));
+            Assert.False(File.Exists(Path.Combine(sources, "SYSTELA.EXE")));
+            Assert.Equal(string.Empty, HelperLogiciel.ProcessUpdateSecurity(stamp));
+        }
+
+        [Fact]
+        public void ProductsTheLicenceNoLongerHoldsAreRemoved()
+        {
+            // the installer's folder in the all-users Programs folder that the shell32 stand-in answers
+            string programs = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Programs");
+            string menu = Path.Combine(programs, "Example Software House");
+            bool made = !Directory.Exists(programs);
+            Directory.CreateDirectory(menu);
+            try
+            {
+                foreach (string file in new[] { "SYSTELA.EXE", "SYSTELA.EXE.config", "PAIEXPERT.EXE", "PAIEXPERT.EXE.config" })
+                    File.WriteAllText(Path.Combine(Dir, file), file);
+                Link(Desktop, "Systela.lnk", Dir + "\\SYSTELA.EXE");
+                Link(Desktop, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
+                Link(menu, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
+
+                HelperStamp stamp = NewStamp(Dir, "FED40101SYA");
+                HelperLogiciel.RemoveSetByWizard(stamp.Logiciels, stamp);
+
+                Assert.Equal(new[] { Path.Combine(Dir, "SYSTELA.EXE"), Path.Combine(Dir, "SYSTELA.EXE.config") }, Directory.GetFiles(Dir));
+                Assert.NotNull(Link(Desktop, "Systela.lnk"));
+                Assert.Null(Link(Desktop, "PAIExpert.lnk"));
+                Assert.Null(Link(menu, "PAIExpert.lnk"));
+            }
+            finally
+            {
+                Directory.Delete(made ? programs : menu, true);
+            }
+        }
+    }
+}
