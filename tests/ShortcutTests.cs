@@ -37,13 +37,18 @@ namespace tests
             return stamp;
         }
 
-        static string Link(string folder, string name, string target = null)
+        // target|working folder of a link, null when there is none
+        static string Read(string folder, string name)
         {
             ShellShortcut link = new ShellShortcut(Path.Combine(folder, name));
-            if (target == null) return File.Exists(Path.Combine(folder, name)) ? link.Path + "|" + link.WorkingDirectory : null;
+            return File.Exists(Path.Combine(folder, name)) ? link.Path + "|" + link.WorkingDirectory : null;
+        }
+
+        static void Make(string folder, string name, string target)
+        {
+            ShellShortcut link = new ShellShortcut(Path.Combine(folder, name));
             link.Path = target;
             link.Save();
-            return target;
         }
 
         [Fact]
@@ -51,13 +56,13 @@ namespace tests
         {
             HelperStamp stamp = NewStamp(Dir, "FED40101SYAPIA");
             HelperLogiciel.FinalizeSecure(stamp, string.Empty);
-            Assert.Equal(Dir + "\\SYSTELA.EXE|" + Dir, Link(Desktop, "Systela.lnk"));
-            Assert.Equal(Dir + "\\PAIEXPERT.EXE|" + Dir, Link(Desktop, "PAIExpert.lnk"));
-            Assert.Equal(Dir + "\\Calnorio.Activation.UI.exe|" + Dir, Link(Desktop, "Activation Calnorio.lnk"));
+            Assert.Equal(Dir + "\\SYSTELA.EXE|" + Dir, Read(Desktop, "Systela.lnk"));
+            Assert.Equal(Dir + "\\PAIEXPERT.EXE|" + Dir, Read(Desktop, "PAIExpert.lnk"));
+            Assert.Equal(Dir + "\\Calnorio.Activation.UI.exe|" + Dir, Read(Desktop, "Activation Calnorio.lnk"));
 
             HelperLogiciel.RemoveShortCutActivation();
-            Assert.Null(Link(Desktop, "Activation Calnorio.lnk"));
-            Assert.NotNull(Link(Desktop, "Systela.lnk"));
+            Assert.Null(Read(Desktop, "Activation Calnorio.lnk"));
+            Assert.NotNull(Read(Desktop, "Systela.lnk"));
 
             HelperLogiciel.RemovingShortCut(Dir, "Calnorio", "Systela");
             Assert.False(Directory.Exists(Desktop) && Directory.GetFiles(Desktop, "*.lnk").Length > 0);
@@ -71,8 +76,8 @@ namespace tests
             Directory.CreateDirectory(sources);
             File.WriteAllLines(Path.Combine(sources, "SETUP.DTA"), new[] { "0000", "FED40101SYA" });
             File.WriteAllText(Path.Combine(sources, "SYSTELA.EXE"), "exe");
-            Link(Desktop, "Systela.lnk", Path.Combine(sources, "SYSTELA.EXE"));
-            Link(Desktop, "Cristal.lnk", Path.Combine(sources, "CRISTAL.EXE"));
+            Make(Desktop, "Systela.lnk", Path.Combine(sources, "SYSTELA.EXE"));
+            Make(Desktop, "Cristal.lnk", Path.Combine(sources, "CRISTAL.EXE"));
             HelperStamp stamp = NewStamp(Path.Combine(Dir, "NEW"), "FED40101SYA");
 
             using (Previous.Repert(old, null))
@@ -80,10 +85,10 @@ namespace tests
                 Assert.Equal(old, HelperLogiciel.ProcessUpdateSecurity(stamp));
                 HelperLogiciel.FinalizeSecure(stamp, old);
             }
-            Assert.Equal(stamp.InstallDir + "\\SYSTELA.EXE|" + stamp.InstallDir, Link(Desktop, "Systela.lnk"));
-            Assert.Null(Link(Desktop, "Cristal.lnk"));
-            Assert.NotNull(Link(Desktop, "Activation Calnorio.lnk"));
-            Assert.Null(Link("/", "Systela.lnk"));
+            Assert.Equal(stamp.InstallDir + "\\SYSTELA.EXE|" + stamp.InstallDir, Read(Desktop, "Systela.lnk"));
+            Assert.Null(Read(Desktop, "Cristal.lnk"));
+            Assert.NotNull(Read(Desktop, "Activation Calnorio.lnk"));
+            Assert.Null(Read("/", "Systela.lnk"));
             Assert.False(File.Exists(Path.Combine(sources, "SYSTELA.EXE")));
             Assert.Equal(string.Empty, HelperLogiciel.ProcessUpdateSecurity(stamp));
         }
@@ -100,17 +105,17 @@ namespace tests
             {
                 foreach (string file in new[] { "SYSTELA.EXE", "SYSTELA.EXE.config", "PAIEXPERT.EXE", "PAIEXPERT.EXE.config" })
                     File.WriteAllText(Path.Combine(Dir, file), file);
-                Link(Desktop, "Systela.lnk", Dir + "\\SYSTELA.EXE");
-                Link(Desktop, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
-                Link(menu, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
+                Make(Desktop, "Systela.lnk", Dir + "\\SYSTELA.EXE");
+                Make(Desktop, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
+                Make(menu, "PAIExpert.lnk", Dir + "\\PAIEXPERT.EXE");
 
                 HelperStamp stamp = NewStamp(Dir, "FED40101SYA");
                 HelperLogiciel.RemoveSetByWizard(stamp.Logiciels, stamp);
 
                 Assert.Equal(new[] { Path.Combine(Dir, "SYSTELA.EXE"), Path.Combine(Dir, "SYSTELA.EXE.config") }, Directory.GetFiles(Dir));
-                Assert.NotNull(Link(Desktop, "Systela.lnk"));
-                Assert.Null(Link(Desktop, "PAIExpert.lnk"));
-                Assert.Null(Link(menu, "PAIExpert.lnk"));
+                Assert.NotNull(Read(Desktop, "Systela.lnk"));
+                Assert.Null(Read(Desktop, "PAIExpert.lnk"));
+                Assert.Null(Read(menu, "PAIExpert.lnk"));
             }
             finally
             {

@@ -37,20 +37,19 @@ namespace Calnorio.Common
             }
             else
             {
-                // fin de la section : dernière ligne non vide avant la section suivante
+                // la clé existante, sinon après la dernière ligne non vide de la section
+                int found = -1;
                 int end = start;
                 for (int i = start + 1; i < lines.Count && !lines[i].TrimStart().StartsWith("["); i++)
                 {
                     if (IsKey(lines[i], key))
-                    {
-                        lines[i] = key + "=" + value;
-                        end = -1;
-                        break;
-                    }
+                        found = i;
                     if (lines[i].Trim() != string.Empty)
                         end = i;
                 }
-                if (end >= 0)
+                if (found >= 0)
+                    lines[found] = key + "=" + value;
+                else
                     lines.Insert(end + 1, key + "=" + value);
             }
             File.WriteAllLines(_path, lines.ToArray(), Encoding.Default);
