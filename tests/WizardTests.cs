@@ -56,6 +56,7 @@ namespace tests
         public void GetListCodeLogicielPutsSystelaFirstAndTresorerieBehindIt()
         {
             Assert.Equal(new[] { "SYA", "TRA", "LEA" }, GetListCodeLogiciel("SYATRALEA", true));
+            Assert.Equal(new[] { "SYA", "TRA", "LEA" }, GetListCodeLogiciel("TRASYALEA", true));
             Assert.Equal(new[] { "SYA", "LEA", "PIA" }, GetListCodeLogiciel("PIASYAWOAMTALEA", true));
             Assert.Equal(new[] { "SYA", "TRA", "PIA" }, GetListCodeLogiciel("SYATRALEAWOAMTAPIA", false));
             Assert.Null(GetListCodeLogiciel(null, true));

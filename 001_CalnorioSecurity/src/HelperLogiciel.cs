@@ -562,9 +562,11 @@ namespace Calnorio.Security
                     if (__letter == "SY")/*le SYSTELA toujours en premier*/
                     {
                         // SY is always inserted at the head of the list, and TR right behind it,
-                        // so "SYATRA" and "TRASYA" both give [SYA, TRA].
+                        // so "SYATRA" and "TRASYA" both give [SYA, TRA]; a TR already placed moves
+                        // one place down, and __tresoIndex with it.
                         values.Insert(0, __letter + __letterLicInstall);
                         __systelaIndex = 0;
+                        if (__tresoIndex > -1) { __tresoIndex++; }
                         __matching = true;
                     }
                     if (__letter == "TR") /*la trésorerie juste derrière SYSTELA*/
