@@ -66,8 +66,10 @@ namespace tests
             Assert.Equal(new[] { "[COMPOSANTS]", "SY00=1,2,3", "REPERTOIREF=" + stamp.DataDir + "\\FIC01,,,,,,,,,,,,,,,,", "VERSION=2,,,,,",
                 "USER=SELRIREN,,,,,,,,,,,,,,,,", "", "[IMPRESSION]", "MARGE=10" }, File.ReadAllLines(stamp.InstallDir + "\\FIC01\\PARAM.DTA"));
 
-            // a second copy over the first is refused
-            Assert.ThrowsAny<IOException>(() => HelperLogiciel.TryUpdateParamDta(old, stamp));
+            // a reinstall copies the previous file over the first copy
+            File.AppendAllText(stamp.InstallDir + "\\FIC01\\PARAM.DTA", "[AUTRE]");
+            HelperLogiciel.TryUpdateParamDta(old, stamp);
+            Assert.DoesNotContain("[AUTRE]", File.ReadAllText(stamp.InstallDir + "\\FIC01\\PARAM.DTA"));
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace tests
     public class ShortcutTests : TempFolder
     {
         static readonly string Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-        static readonly string[] Links = { "Systela.lnk", "PAIExpert.lnk", "Cristal.lnk", "Activation Calnorio.lnk" };
+        static readonly string[] Links = { "Systela.lnk", "PAIExpert.lnk", "Cristal.lnk", "Activation Calnorio.lnk", "Other.lnk" };
 
         public ShortcutTests()
         {
@@ -64,8 +64,12 @@ namespace tests
             Assert.Null(Read(Desktop, "Activation Calnorio.lnk"));
             Assert.NotNull(Read(Desktop, "Systela.lnk"));
 
+            // another vendor's link and the desktop itself stay
+            Make(Desktop, "Other.lnk", "/opt/other/OTHER.EXE");
             HelperLogiciel.RemovingShortCut(Dir, "Calnorio", "Systela");
-            Assert.False(Directory.Exists(Desktop) && Directory.GetFiles(Desktop, "*.lnk").Length > 0);
+            Assert.Null(Read(Desktop, "Systela.lnk"));
+            Assert.Null(Read(Desktop, "PAIExpert.lnk"));
+            Assert.NotNull(Read(Desktop, "Other.lnk"));
         }
 
         [Fact]
@@ -116,10 +120,16 @@ namespace tests
                 Assert.NotNull(Read(Desktop, "Systela.lnk"));
                 Assert.Null(Read(Desktop, "PAIExpert.lnk"));
                 Assert.Null(Read(menu, "PAIExpert.lnk"));
+
+                // without the installer's Start-menu folder
+                Directory.Delete(menu, true);
+                File.WriteAllText(Path.Combine(Dir, "PAIEXPERT.EXE"), "exe");
+                HelperLogiciel.RemoveSetByWizard(stamp.Logiciels, stamp);
+                Assert.False(File.Exists(Path.Combine(Dir, "PAIEXPERT.EXE")));
             }
             finally
             {
-                Directory.Delete(made ? programs : menu, true);
+                if (Directory.Exists(made ? programs : menu)) Directory.Delete(made ? programs : menu, true);
             }
         }
     }

@@ -32,9 +32,9 @@ namespace tests
         {
             HelperStamp stamp = NewStamp();
             long start = new DateTime(2026, 12, 14).Ticks;
-            Assert.Equal(start.ToString(), stamp.Start);
-            Assert.Equal(new DateTime(2027, 1, 13).Ticks.ToString(), stamp.End);
-            Assert.Equal(TimeSpan.FromDays(30).Ticks.ToString(), stamp.Elaps);
+            Assert.Equal(start.ToString("X"), stamp.Start);
+            Assert.Equal(new DateTime(2027, 1, 13).Ticks.ToString("X"), stamp.End);
+            Assert.Equal(TimeSpan.FromDays(30).Ticks.ToString("X"), stamp.Elaps);
 
             HelperLogiciel.StoreSecureToXml(stamp);
             byte[] file = File.ReadAllBytes(Path.Combine(Dir, "stamp.xml"));

@@ -101,7 +101,7 @@ namespace tests
             Assert.Equal(ServerStart.Ticks, HelperSecure.TicksToActivate("9478000"));
             Assert.Equal(0, HelperSecure.TicksToActivate(string.Empty));
             Assert.Equal(ServerStart.AddDays(30).Ticks, HelperSecure.GetTicksEnd(ServerStart.Ticks, 30));
-            Assert.Equal("255", HelperSecure.GetHexa(255));
+            Assert.Equal("FF", HelperSecure.GetHexa(255));
         }
     }
 }

@@ -1009,9 +1009,8 @@ namespace Calnorio.Security
                 // it goes under the data folder, and RESEAU and DISTANT are written further down.
                 if (devEasy) pathOut = info.InstallDir + "\\FIC01\\" + "PARAM.DTA";
                 else pathOut = info.DataDir + "\\FIC01\\" + "PARAM.DTA";
-                // CopyTo without overwrite throws if PARAM.DTA already exists at the destination,
-                // and nothing in this method catches it.
-                f.CopyTo(pathOut);
+                // A PARAM.DTA already at the destination, as on a reinstall, is replaced.
+                f.CopyTo(pathOut, true);
                 calnorio = new HelperIniFile(pathOut);
             }
             else 
@@ -1192,58 +1191,40 @@ namespace Calnorio.Security
                 if (Directory.Exists(Bureau))
                 {
                     DirectoryInfo diBureau = new DirectoryInfo(Bureau);
-                    // Every .lnk on the user's desktop is deleted, not only those of this suite.
+                    // Only the links whose target lies in pathdir, the install folder, are deleted.
                     // Each failure is skipped so the remaining links are still tried.
                     FileInfo[] raccourcis = diBureau.GetFiles("*.lnk");
                     foreach (FileInfo lnk in raccourcis)
                     {
                         try
                         {
-                            lnk.Delete();
+                            IWshShortcut shortcut = (IWshShortcut)new WshShellClass().CreateShortcut(lnk.FullName);
+                            if (shortcut.TargetPath.ToUpper().StartsWith(pathdir.TrimEnd('\\').ToUpper() + "\\")) lnk.Delete();
                         }
                         catch (Exception)
                         {
                             
                         }
                     }
-                    diBureau.Refresh();
-                    try
-                    {
-                        // Deleting the folder itself only succeeds when it is empty; any error is
-                        // ignored.
-                        diBureau.Delete();
-                    }
-                    catch (Exception)
-                    {
-                        
-                    }
                 }
 
                 if (Directory.Exists(menune))
                 {
-                    //on retire la racine aussi
                     DirectoryInfo diMenuD = new DirectoryInfo(menune);
-                    // As on the desktop, every .lnk in the per-user Programs root is deleted, and
-                    // then the folder itself is attempted.
+                    // As on the desktop, only the links of the per-user Programs root that point
+                    // into pathdir are deleted.
                     FileInfo[] raccourcis = diMenuD.GetFiles("*.lnk");
                     foreach (FileInfo lnk in raccourcis)
                     {
                         try
                         {
-                            lnk.Delete();
+                            IWshShortcut shortcut = (IWshShortcut)new WshShellClass().CreateShortcut(lnk.FullName);
+                            if (shortcut.TargetPath.ToUpper().StartsWith(pathdir.TrimEnd('\\').ToUpper() + "\\")) lnk.Delete();
                         }
                         catch (Exception)
                         {
 
                         }
-                    }
-                    try
-                    {
-                        diMenuD.Delete();
-                    }
-                    catch (Exception)
-                    {
-                        
                     }
                 }
             }
@@ -1300,6 +1281,7 @@ namespace Calnorio.Security
                 // with a single line returns null rather than an empty string.
                 string code = sr.ReadLine();
                 wizard = sr.ReadLine();
+                sr.Close();
                 return wizard;
             }
             catch (Exception)
@@ -1369,12 +1351,14 @@ namespace Calnorio.Security
             FileInfo[] links = LinkDesktop();
 
 
-            foreach (FileInfo lnk in links)
+            // LinkDesktop and LinkStartPrograms return null when their folder cannot be read, and
+            // there is then no link to remove.
+            foreach (FileInfo lnk in links ?? new FileInfo[0])
             {
                 WshShell shell = new WshShellClass();
                 IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(lnk.FullName);
                 // Links are matched by whether their target path contains the exe name,
-                // case-insensitive. A null list from LinkDesktop makes this loop throw.
+                // case-insensitive.
                 if (shortcut.TargetPath.ToUpper().Contains(log.ExeName.ToUpper()))
                 {
                     lnk.Delete();
@@ -1383,7 +1367,7 @@ namespace Calnorio.Security
             //menu programmes
             links = LinkStartPrograms(info);
 
-            foreach (FileInfo lnk in links)
+            foreach (FileInfo lnk in links ?? new FileInfo[0])
             {
                 WshShell shell = new WshShellClass();
                 IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(lnk.FullName);

@@ -107,9 +107,8 @@ namespace Calnorio.Security
       try
       {
         String hexCode = string.Empty;
-        // The hex text is parsed straight back, so the result is the decimal form of l. For
-        // example, 255 becomes "FF" and then "255".
-        hexCode = Int64.Parse(l.ToString("x").ToUpper(), System.Globalization.NumberStyles.HexNumber).ToString();
+        // Upper-case hex form of l, for example 255 becomes "FF".
+        hexCode = l.ToString("x").ToUpper();
         return hexCode;
       }
       catch (Exception)
@@ -137,6 +136,7 @@ namespace Calnorio.Security
         ps.StartInfo.Arguments = "/c " + arg + " > certificat.log";
 
         ps.Start();
+        ps.Dispose();
       }
       catch (Exception)
       {

@@ -1007,6 +1007,7 @@ namespace Calnorio.Security
                         else
                             regkey.SetValue(p.Key, p.Value, Microsoft.Win32.RegistryValueKind.String);
                     }
+                    regkey.Close();
                 }
 
 
