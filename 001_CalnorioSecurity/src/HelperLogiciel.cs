@@ -1187,6 +1187,8 @@ namespace Calnorio.Security
             {
                 string Bureau = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop).Trim();
                 string menune = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs).Trim();
+                // début de la cible des liens à retirer : le dossier d'installation
+                string cible = pathdir.TrimEnd('\\').ToUpper() + "\\";
 
                 if (Directory.Exists(Bureau))
                 {
@@ -1199,7 +1201,7 @@ namespace Calnorio.Security
                         try
                         {
                             IWshShortcut shortcut = (IWshShortcut)new WshShellClass().CreateShortcut(lnk.FullName);
-                            if (shortcut.TargetPath.ToUpper().StartsWith(pathdir.TrimEnd('\\').ToUpper() + "\\")) lnk.Delete();
+                            if (shortcut.TargetPath.ToUpper().StartsWith(cible)) lnk.Delete();
                         }
                         catch (Exception)
                         {
@@ -1219,7 +1221,7 @@ namespace Calnorio.Security
                         try
                         {
                             IWshShortcut shortcut = (IWshShortcut)new WshShellClass().CreateShortcut(lnk.FullName);
-                            if (shortcut.TargetPath.ToUpper().StartsWith(pathdir.TrimEnd('\\').ToUpper() + "\\")) lnk.Delete();
+                            if (shortcut.TargetPath.ToUpper().StartsWith(cible)) lnk.Delete();
                         }
                         catch (Exception)
                         {

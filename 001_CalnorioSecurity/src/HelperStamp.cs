@@ -598,18 +598,22 @@ namespace Calnorio.Security
                 string tt = string.Empty;
 
                 // le produit sauvegardé dont le répertoire d'installation contient le stamp
-                RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Calnorio2011");
-                foreach (string product in (root == null) ? new string[0] : root.GetSubKeyNames())
+                using (RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Calnorio2011"))
                 {
-                    RegistryKey regkey = root.OpenSubKey(product);
-                    tt = regkey.GetValue("InstallDir", string.Empty).ToString();
-                    if (string.Equals(Path.GetDirectoryName(tt.TrimEnd('\\', '/') + @"\stamp.xml"), Path.GetDirectoryName(CurrentDir), StringComparison.OrdinalIgnoreCase))
+                    foreach (string product in (root == null) ? new string[0] : root.GetSubKeyNames())
                     {
-                        icontext.Parameters["ProductName"] = product;
-                        icontext.Parameters["TargetDir"] = tt;
-                        icontext.Parameters["TargetDataDir"] = regkey.GetValue("DataDir", string.Empty).ToString();
-                        icontext.Parameters["ProductCode"] = regkey.GetValue("ProductCode", string.Empty).ToString();
-                        icontext.Parameters["Manu"] = regkey.GetValue("Manufacturer", string.Empty).ToString();
+                        using (RegistryKey regkey = root.OpenSubKey(product))
+                        {
+                            tt = regkey.GetValue("InstallDir", string.Empty).ToString();
+                            if (string.Equals(Path.GetDirectoryName(tt.TrimEnd('\\', '/') + @"\stamp.xml"), Path.GetDirectoryName(CurrentDir), StringComparison.OrdinalIgnoreCase))
+                            {
+                                icontext.Parameters["ProductName"] = product;
+                                icontext.Parameters["TargetDir"] = tt;
+                                icontext.Parameters["TargetDataDir"] = regkey.GetValue("DataDir", string.Empty).ToString();
+                                icontext.Parameters["ProductCode"] = regkey.GetValue("ProductCode", string.Empty).ToString();
+                                icontext.Parameters["Manu"] = regkey.GetValue("Manufacturer", string.Empty).ToString();
+                            }
+                        }
                     }
                 }
 
