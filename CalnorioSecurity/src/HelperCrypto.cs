@@ -40,13 +40,13 @@ namespace Calnorio.Security
             DATA_BLOB dataIn = new DATA_BLOB();
             DATA_BLOB dataEncrypted = new DATA_BLOB();
             DATA_BLOB dataEntropy = new DATA_BLOB();
-            CRYPTPROTECT_PROMPTSTRUCT prompto = new CRYPTPROTECT_PROMPTSTRUCT();
+            CRYPTPROTECT_PROMPTSTRUCT prompt = new CRYPTPROTECT_PROMPTSTRUCT();
 
             // cbSize must equal the marshalled size of the struct, or the native API rejects the
             // prompt struct.
-            prompto.cbSize = Marshal.SizeOf(typeof (CRYPTPROTECT_PROMPTSTRUCT));
-            prompto.hwndApp = IntPtr.Zero;
-            prompto.szPrompt = null;
+            prompt.cbSize = Marshal.SizeOf(typeof (CRYPTPROTECT_PROMPTSTRUCT));
+            prompt.hwndApp = IntPtr.Zero;
+            prompt.szPrompt = null;
 
             // The native call reads from an unmanaged pointer, so the managed bytes are copied
             // into a global block first.
@@ -59,7 +59,7 @@ namespace Calnorio.Security
 
             // The entropy blob is left empty, so no extra secret is mixed in. Uncrypt must pass
             // the same empty blob or decryption fails.
-            bool success = UnsafeNativeMethods.CryptProtectData(ref dataIn, string.Empty, ref dataEntropy, IntPtr.Zero, ref prompto, flags, ref dataEncrypted);
+            bool success = UnsafeNativeMethods.CryptProtectData(ref dataIn, string.Empty, ref dataEntropy, IntPtr.Zero, ref prompt, flags, ref dataEncrypted);
             if (!success)
             {
                 // Read the error code right after the failed call, before any other call can
@@ -90,11 +90,11 @@ namespace Calnorio.Security
             DATA_BLOB dataIn = new DATA_BLOB();
             DATA_BLOB dataEntropy = new DATA_BLOB();
             DATA_BLOB dataDecrypted = new DATA_BLOB();
-            var prompto = new CRYPTPROTECT_PROMPTSTRUCT();
+            var prompt = new CRYPTPROTECT_PROMPTSTRUCT();
 
-            prompto.cbSize = Marshal.SizeOf(typeof (CRYPTPROTECT_PROMPTSTRUCT));
-            prompto.hwndApp = System.IntPtr.Zero;
-            prompto.szPrompt = null;
+            prompt.cbSize = Marshal.SizeOf(typeof (CRYPTPROTECT_PROMPTSTRUCT));
+            prompt.hwndApp = System.IntPtr.Zero;
+            prompt.szPrompt = null;
             dataIn.pbData = Marshal.AllocHGlobal(cryptedBytes.Length);
             if (dataIn.pbData.ToInt32() == 0)
                 throw new Exception("Global Alloc failed");
@@ -103,7 +103,7 @@ namespace Calnorio.Security
             Marshal.Copy(cryptedBytes, 0, dataIn.pbData, cryptedBytes.Length);
 
             // Entropy and flags must match those given to CryptProtectData for this blob.
-            bool success = UnsafeNativeMethods.CryptUnprotectData(ref dataIn, string.Empty, ref dataEntropy, IntPtr.Zero, ref prompto, flags, ref dataDecrypted);
+            bool success = UnsafeNativeMethods.CryptUnprotectData(ref dataIn, string.Empty, ref dataEntropy, IntPtr.Zero, ref prompt, flags, ref dataDecrypted);
             if (!success)
             {
                 int errorCode = Marshal.GetLastWin32Error();

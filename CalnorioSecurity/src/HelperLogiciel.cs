@@ -1000,14 +1000,14 @@ namespace Calnorio.Security
             FileInfo f = new FileInfo(pathOld + "\\PARAM.DTA");
             HelperIniFile calnorio;
             //on veut récupérer les données réseaux
-            bool devEasy = HelperUNC.GetValue(info.DataDir);
+            bool donneesLocales = HelperUNC.GetValue(info.DataDir);
             //sauvegarde dans un dossier en fonction du type d'architecture
             string pathOut = string.Empty;
             if (f.Exists)
             {
                 // When HelperUNC reports true, the file goes under the install folder. Otherwise
                 // it goes under the data folder, and RESEAU and DISTANT are written further down.
-                if (devEasy) pathOut = info.InstallDir + "\\FIC01\\" + "PARAM.DTA";
+                if (donneesLocales) pathOut = info.InstallDir + "\\FIC01\\" + "PARAM.DTA";
                 else pathOut = info.DataDir + "\\FIC01\\" + "PARAM.DTA";
                 // A PARAM.DTA already at the destination, as on a reinstall, is replaced.
                 f.CopyTo(pathOut, true);
@@ -1017,7 +1017,7 @@ namespace Calnorio.Security
             {
                 // No previous file exists, so the COMPOSANTS section is seeded with default
                 // entries before the common keys are written.
-                if (devEasy) calnorio = new HelperIniFile(info.InstallDir + "\\FIC01\\PARAM.DTA");
+                if (donneesLocales) calnorio = new HelperIniFile(info.InstallDir + "\\FIC01\\PARAM.DTA");
                 else calnorio = new HelperIniFile(info.DataDir + "\\FIC01\\PARAM.DTA");
                 calnorio.IniWriteValue("COMPOSANTS", "SY00", "255,008,031,005,65535,,,,,,,,,,,,,,,,,,,,,,,,,,,");
                 calnorio.IniWriteValue("COMPOSANTS", "SO00", "255,008,031,005,65535,,,,,,,,,,,,,,,,,,,,,,,,,,,");
@@ -1040,7 +1040,7 @@ namespace Calnorio.Security
             foreach (WLogiciel s in info.Logiciels)
             {
                 calnorio.IniWriteValue("COMPOSANTS", "USER", s.TypeUser + ",,,,,,,,,,,,,,,,");
-                if (!devEasy)
+                if (!donneesLocales)
                 {
                     calnorio.IniWriteValue("COMPOSANTS", "RESEAU", "1");
                     calnorio.IniWriteValue("COMPOSANTS", "DISTANT", info.DataDir.TrimEnd('\\') + "\\FIC01");
@@ -1072,7 +1072,7 @@ namespace Calnorio.Security
                 // The Contains test already covers the equality test. A null ProductCode throws,
                 // and the exception is rethrown to the caller.
                 retour = hs.ProductCode.Contains("{99B0B422-1D98-4EC0-9911-A41A4F3DD4D7}") ||
-                         hs.ProductCode == "{99B0B422-1D98-4EC0-9911-A41A4F3DD4D7}" ? true : false;
+                         hs.ProductCode == "{99B0B422-1D98-4EC0-9911-A41A4F3DD4D7}";
                 return retour;
             }
             catch (Exception)
@@ -1112,7 +1112,7 @@ namespace Calnorio.Security
                 //Infos shortcut on desktop
                 string Bureau = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop).Trim();
                 //Infos shortcut on menu start
-                string menune = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs).Trim();
+                string menuDemarrer = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs).Trim();
 
                 string setup;
                 string links;
@@ -1141,11 +1141,11 @@ namespace Calnorio.Security
                     #region Creation de link dans le menu demarrer
                     // Failures here are ignored. The link creation below then fails on its own and
                     // is swallowed too.
-                    if (!Directory.Exists(menune))
+                    if (!Directory.Exists(menuDemarrer))
                     {
                         try
                         {
-                            Directory.CreateDirectory(menune);
+                            Directory.CreateDirectory(menuDemarrer);
                         }
                         catch (Exception)
                         {
@@ -1154,11 +1154,11 @@ namespace Calnorio.Security
                     }
                     // The Start-menu link is only created when no file of that name exists, so an
                     // existing one keeps its target.
-                    if (!File.Exists(menune + links))
+                    if (!File.Exists(menuDemarrer + links))
                     {
                         try
                         {
-                            ShellShortcut lien = new ShellShortcut(menune + links);
+                            ShellShortcut lien = new ShellShortcut(menuDemarrer + links);
                             lien.WorkingDirectory = info.InstallDir;
                             lien.Path = setup;
                             lien.Save();
@@ -1186,7 +1186,7 @@ namespace Calnorio.Security
             try
             {
                 string Bureau = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop).Trim();
-                string menune = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs).Trim();
+                string menuDemarrer = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs).Trim();
                 // début de la cible des liens à retirer : le dossier d'installation
                 string cible = pathdir.TrimEnd('\\').ToUpper() + "\\";
 
@@ -1210,9 +1210,9 @@ namespace Calnorio.Security
                     }
                 }
 
-                if (Directory.Exists(menune))
+                if (Directory.Exists(menuDemarrer))
                 {
-                    DirectoryInfo diMenuD = new DirectoryInfo(menune);
+                    DirectoryInfo diMenuD = new DirectoryInfo(menuDemarrer);
                     // As on the desktop, only the links of the per-user Programs root that point
                     // into pathdir are deleted.
                     FileInfo[] raccourcis = diMenuD.GetFiles("*.lnk");
@@ -1559,13 +1559,13 @@ namespace Calnorio.Security
                 lstr.Add("WOSYS.SYS");
 
                 #region suppression de fichiers .SYS
-                    string File = "";
+                    string fichier = "";
                     foreach (WLogiciel l in stamp.Logiciels)
                     {
-                        File = l.CodeLogiciel + ".SYS";
+                        fichier = l.CodeLogiciel + ".SYS";
                         // The old .SYS files are looked for at the root of drive C. Attributes are
                         // reset first because Delete fails on a read-only file.
-                        FileInfo fi = new FileInfo(@"C:\" + File);
+                        FileInfo fi = new FileInfo(@"C:\" + fichier);
                         if (fi.Exists)
                         {
                             fi.Attributes = FileAttributes.Normal;
@@ -1632,9 +1632,9 @@ namespace Calnorio.Security
         {
             try
             {
-                string cami = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)
+                string chemin = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)
                                     + "\\Microsoft\\Internet Explorer\\Quick Launch\\User Pinned\\TaskBar";
-                DirectoryInfo dtb = new DirectoryInfo(cami);
+                DirectoryInfo dtb = new DirectoryInfo(chemin);
                 // GetFiles throws when the folder does not exist, for instance before the OS
                 // supported pinning, and the catch then returns null.
                 return dtb.GetFiles("*.lnk");

@@ -595,7 +595,7 @@ namespace Calnorio.Security
                 InstallContext icontext = new InstallContext();
 
 
-                string tt = string.Empty;
+                string installDir = string.Empty;
 
                 // le produit sauvegardé dont le répertoire d'installation contient le stamp
                 using (RegistryKey root = Registry.CurrentUser.OpenSubKey(@"Software\Calnorio2011"))
@@ -604,11 +604,11 @@ namespace Calnorio.Security
                     {
                         using (RegistryKey regkey = root.OpenSubKey(product))
                         {
-                            tt = regkey.GetValue("InstallDir", string.Empty).ToString();
-                            if (string.Equals(Path.GetDirectoryName(tt.TrimEnd('\\', '/') + @"\stamp.xml"), Path.GetDirectoryName(CurrentDir), StringComparison.OrdinalIgnoreCase))
+                            installDir = regkey.GetValue("InstallDir", string.Empty).ToString();
+                            if (string.Equals(Path.GetDirectoryName(installDir.TrimEnd('\\', '/') + @"\stamp.xml"), Path.GetDirectoryName(CurrentDir), StringComparison.OrdinalIgnoreCase))
                             {
                                 icontext.Parameters["ProductName"] = product;
-                                icontext.Parameters["TargetDir"] = tt;
+                                icontext.Parameters["TargetDir"] = installDir;
                                 icontext.Parameters["TargetDataDir"] = regkey.GetValue("DataDir", string.Empty).ToString();
                                 icontext.Parameters["ProductCode"] = regkey.GetValue("ProductCode", string.Empty).ToString();
                                 icontext.Parameters["Manu"] = regkey.GetValue("Manufacturer", string.Empty).ToString();
