@@ -7,7 +7,7 @@ using static Calnorio.Security.HelperLogiciel;
 
 namespace tests
 {
-    /// <summary>Jobs 15 and 16: an application reads the installed stamp through security.security.</summary>
+    /// <summary>An application reads the installed stamp through security.security.</summary>
     public class ComTests : IDisposable
     {
         // the stamp lies in the folder above the component's

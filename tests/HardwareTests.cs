@@ -8,7 +8,7 @@ using Xunit;
 
 namespace tests
 {
-    /// <summary>Jobs 12 and 13: the hardware key and the certificate.</summary>
+    /// <summary>The hardware key and the certificate.</summary>
     public class HardwareTests : TempFolder
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace tests
 {
-    /// <summary>Job 8: FIC01\PARAM.DTA and the files beside it.</summary>
+    /// <summary>FIC01\PARAM.DTA and the files beside it.</summary>
     public class ParamDtaTests : TempFolder
     {
         HelperStamp NewStamp(string dataDir)

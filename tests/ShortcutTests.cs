@@ -6,7 +6,7 @@ using Xunit;
 
 namespace tests
 {
-    /// <summary>Jobs 9, 10 and 11: the links made, retargeted and removed.</summary>
+    /// <summary>The links made, retargeted and removed.</summary>
     public class ShortcutTests : TempFolder
     {
         static readonly string Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);

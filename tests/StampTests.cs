@@ -13,7 +13,7 @@ using static Calnorio.Security.HelperLogiciel;
 
 namespace tests
 {
-    /// <summary>Jobs 3, 4, 6 and 7: the encrypted stamp, the activation check, DPAPI and the registry.</summary>
+    /// <summary>The encrypted stamp, the activation check, DPAPI and the registry.</summary>
     public class StampTests : TempFolder
     {
         HelperStamp NewStamp()

@@ -9,7 +9,7 @@ using static Calnorio.Security.HelperLogiciel;
 
 namespace tests
 {
-    /// <summary>Jobs 1, 2, 5 and 14: the wizard, the activation request and the date arithmetic.</summary>
+    /// <summary>The wizard, the activation request and the date arithmetic.</summary>
     public class WizardTests
     {
         static readonly DateTime Dec31 = new DateTime(DateTime.Now.Year, 12, 31);
